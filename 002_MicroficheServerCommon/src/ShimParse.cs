@@ -166,14 +166,14 @@ namespace MicroficheServerCommon
                     // opened on this path.
                     if (inpData.Request == FicheData.RequestType.StockFile)
                     {
-                        var fichetype = FicheType.PartsInquiry;
+                        var fichetype = FicheType.Caldatra;
                         if (_ficheFinder == "HLSM")
                         {
                             fichetype = FicheType.Hlsm;
                         }
                         else
                         {
-                            fichetype = FicheType.PartsInquiry; // TNTM PARTS Lookup
+                            fichetype = FicheType.Caldatra; // TNTM PARTS Lookup
                         }
 
                         Logs.Write("CreateSocketDx1ToThirdParty");
