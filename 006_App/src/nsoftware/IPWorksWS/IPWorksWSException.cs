@@ -1,0 +1,34 @@
+using System;
+using App.Values;
+
+namespace nsoftware.IPWorksWS{
+	/// <summary>
+	/// An error of the WebSocket component, with its numeric code.
+	/// </summary>
+	[System.Serializable]
+	public class IPWorksWSException : Exception {
+
+		public IPWorksWSException() : base() {}
+
+		public IPWorksWSException(string msg) : base(msg) {}
+
+		public IPWorksWSException(string msg, Exception e) : base(msg, e) {}
+
+		protected IPWorksWSException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {
+			Code = info.GetInt32("Code");
+		}
+
+		[System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter=true)]
+		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) {
+			base.GetObjectData(info, context);
+			info.AddValue("Code", Code);
+		}
+
+		internal IPWorksWSException(ErrorInfo e) : base(e.Message, e) { Code = e.Code; }
+
+		/// <summary>
+		/// The error code.
+		/// </summary>
+		public int Code { get; }
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using App.Values;
+using Xunit;
+
+namespace App.Tests
+{
+    public class CertificateSelectorFormTests : IClassFixture<CertificateFixture>
+    {
+        private readonly CertificateFixture certificate;
+
+        public CertificateSelectorFormTests(CertificateFixture certificate)
+        {
+            this.certificate = certificate;
+        }
+
+        /// <summary>The form with its controls in reach of the test.</summary>
+        private sealed class Selector : CertificateSelectorForm
+        {
+            public ListView UserList => userCertList;
+            public ListView PfxList => pfxCertList;
+            public TextBox PemKey => pemKeyText;
+            public Button Ok => okButton;
+            public void Select(CertificateEntry entry) => SetSelectedCertificate(entry);
+            public void OpenPem(string path)
+            {
+                mainTabs.SelectedTab = pemTab;
+                pemPathBox.Text = path;
+                pemOpenButton.PerformClick();
+            }
+        }
+
+        /// <summary>Runs the form on its own UI thread and calls work on that thread.</summary>
+        private static void WithForm(Action<Selector> work)
+        {
+            Selector form = null;
+            Exception failure = null;
+            var ui = new Thread(() =>
+            {
+                form = new Selector();
+                form.Shown += (s, e) =>
+                {
+                    try { work(form); } catch (Exception ex) { failure = ex; }
+                    form.Close();
+                };
+                Application.Run(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ui.Join(60000));
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        [Fact]
+        public void UserStoreListsTheCertificateAndOkIsEnabled()
+        {
+            WithForm(form =>
+            {
+                var item = form.UserList.Items.Cast<ListViewItem>().First(i => i.Text == "*.fiche-server.example");
+                Assert.Equal("*.fiche-server.example", item.SubItems[1].Text);
+                Assert.True(DateTime.Parse(item.SubItems[2].Text) > DateTime.Now.AddYears(2));
+                Assert.True(form.Ok.Enabled);
+            });
+        }
+
+        [Fact]
+        public void PfxAndPemFilesOpen()
+        {
+            WithForm(form =>
+            {
+                form.Select(new CertificateEntry(2, Path.Combine(certificate.Folder, "fiche-server.pfx"), "fiche", "*"));
+                Assert.Equal("*.fiche-server.example", form.PfxList.Items[0].Text);
+                Assert.True(form.Ok.Enabled);
+
+                form.OpenPem(Path.Combine(certificate.Folder, "fiche-server.pem"));
+                Assert.StartsWith("-----BEGIN PRIVATE KEY-----", form.PemKey.Text);
+                Assert.Contains("-----BEGIN CERTIFICATE-----", form.PemKey.Text);
+            });
+            Assert.ThrowsAny<Exception>(() => new CertificateEntry(2, Path.Combine(certificate.Folder, "fiche-server.pfx"), "wrong", "*"));
+        }
+    }
+}

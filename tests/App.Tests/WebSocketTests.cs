@@ -1,0 +1,181 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using App.Values;
+using nsoftware.IPWorksWS;
+using TestHarness;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace App.Tests
+{
+    /// <summary>Installs the self-signed *.fiche-server.example certificate once (scripts/install-cert.sh).</summary>
+    public sealed class CertificateFixture
+    {
+        public readonly string Folder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".fiche-cert");
+
+        public CertificateFixture()
+        {
+            using (var p = Process.Start(new ProcessStartInfo("bash", "\"" + Repo.Path("scripts/install-cert.sh") + "\"") { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+    }
+
+    public class WebSocketTests : IClassFixture<CertificateFixture>
+    {
+        private static Certificate ServerCertificate() => new Certificate(CertStoreTypes.cstUser, "MY", "<cert-store-password>", "*.fiche-server.example");
+
+        private static Wsserver StartServer(EventLog log, bool ssl)
+        {
+            var server = new Wsserver { LocalPort = Repo.FreePort(), UseSSL = ssl, SSLCert = ssl ? ServerCertificate() : null };
+            server.OnWebSocketOpenRequest += (s, e) => log.Add("OpenRequest " + e.ConnectionId + " " + server.Connections[e.ConnectionId].RemoteHost);
+            server.OnConnected += (s, e) => log.Add("Connected " + e.ConnectionId);
+            server.OnDataIn += (s, e) => log.Add("DataIn " + e.ConnectionId + " " + e.Text);
+            server.OnDisconnected += (s, e) => log.Add("Disconnected " + e.ConnectionId);
+            server.Listening = true;
+            return server;
+        }
+
+        [Fact]
+        public void WssServerAndClientExchangeTextAndClose()
+        {
+            var serverLog = new EventLog();
+            var server = StartServer(serverLog, true);
+            var clientLog = new ClientLog();
+            var client = new WebSocketClient(clientLog, null);
+            client.ConnectTo("wss://127.0.0.1:" + server.LocalPort + "/");
+            Assert.True(client.IsConnected());
+            Assert.Equal("OpenRequest 1 127.0.0.1", serverLog.WaitFor("OpenRequest"));
+            Assert.Equal("Connected 1", serverLog.WaitFor("Connected"));
+            Assert.Equal(1, server.Connections.Count);
+
+            client.SendText("hello server");
+            Assert.Equal("DataIn 1 hello server", serverLog.WaitFor("DataIn"));
+            server.SendText("1", "hello client");
+            Assert.Equal("DataIn 1 hello client", clientLog.WaitFor("DataIn"));
+            client.SetFrameType(2);
+            client.Send(new byte[] { 0x41, 0x42 }, 0, 2);
+            Assert.Equal("DataIn 1 AB", serverLog.WaitFor("DataIn"));
+
+            client.Disconnect();
+            Assert.False(client.IsConnected());
+            Assert.Equal("Disconnected 1", serverLog.WaitFor("Disconnected"));
+            Assert.Equal("Disconnected 1000", clientLog.WaitFor("Disconnected"));
+            Assert.Equal(0, server.Connections.Count);
+
+            // Shutdown closes the clients still connected.
+            var second = new ClientLog();
+            new WebSocketClient(second, null).ConnectTo("wss://127.0.0.1:" + server.LocalPort + "/");
+            serverLog.WaitFor("Connected 2");
+            server.Shutdown();
+            Assert.Equal("Disconnected 1001", second.WaitFor("Disconnected"));
+            Assert.False(server.Listening);
+        }
+
+        [Fact]
+        public void EventsRunOnTheInvokeThroughFormsThread()
+        {
+            Form form = null;
+            var ready = new ManualResetEvent(false);
+            var ui = new Thread(() =>
+            {
+                form = new Form();
+                form.Load += (s, e) => ready.Set();
+                Application.Run(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ready.WaitOne(20000));
+
+            var log = new EventLog();
+            var server = new Wsserver { LocalPort = Repo.FreePort(), InvokeThrough = form };
+            server.OnDataIn += (s, e) => log.Add("DataIn " + (Thread.CurrentThread == ui) + " " + e.Text);
+            server.Listening = true;
+            var client = new WebSocketClient(new ClientLog(), null);
+            client.ConnectTo("ws://127.0.0.1:" + server.LocalPort + "/");
+            client.SendText("on the UI thread?");
+            Assert.Equal("DataIn True on the UI thread?", log.WaitFor("DataIn"));
+            server.Shutdown();
+            form.Invoke(new Action(form.Close));
+        }
+
+        [Fact]
+        public void WsserverWithoutTheCertificateCannotListenOnTls()
+        {
+            Assert.Throws<IPWorksWSException>(() => new Certificate(CertStoreTypes.cstUser, "MY", "", "nobody.example"));
+            var server = new Wsserver { LocalPort = Repo.FreePort(), UseSSL = true };
+            Assert.Throws<IPWorksWSException>(() => server.Listening = true);
+        }
+
+        [Fact]
+        public void ClientAnswersPingsAndTheServersClose()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var log = new ClientLog();
+            var client = new WebSocketClient(log, null);
+            var connecting = new Thread(() => client.ConnectTo("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/feed"));
+            connecting.Start();
+            using (var server = RawWebSocket.Accept(listener, out var request))
+            {
+                Assert.StartsWith("GET /feed HTTP/1.1", request);
+                var key = System.Text.RegularExpressions.Regex.Match(request, "Sec-WebSocket-Key: (.*)\r\n").Groups[1].Value;
+                var accept = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+                // The first frames come right behind the answer.
+                server.Write(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+                server.Write(RawWebSocket.Frame(1, Encoding.UTF8.GetBytes("Hel"), fin: false, mask: false));
+                server.Write(RawWebSocket.Frame(9, Encoding.UTF8.GetBytes("beat"), mask: false));
+                server.Write(RawWebSocket.Frame(0, Encoding.UTF8.GetBytes("lo"), mask: false));
+                connecting.Join();
+                Assert.True(client.IsConnected());
+
+                var pong = server.Read();
+                Assert.Equal(10, pong.Opcode);
+                Assert.True(pong.Masked);
+                Assert.Equal("beat", Encoding.UTF8.GetString(pong.Payload));
+                Assert.Equal("DataIn 1 Hel ...", log.WaitFor("DataIn"));
+                Assert.Equal("DataIn 1 lo", log.WaitFor("DataIn"));
+
+                client.SendText("masked");
+                var text = server.Read();
+                Assert.True(text.Masked);
+                Assert.Equal("masked", Encoding.UTF8.GetString(text.Payload));
+
+                server.Write(RawWebSocket.Frame(8, new byte[] { 0x03, 0xE9 }, mask: false));
+                Assert.Equal(1000, server.ReadCloseCode());
+                Assert.Equal("Disconnected 1001", log.WaitFor("Disconnected"));
+                Assert.False(client.IsConnected());
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void RefusedUpgradeLeavesTheClientClosed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var log = new ClientLog();
+            var client = new WebSocketClient(log, null);
+            var connecting = new Thread(() => client.ConnectTo("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/"));
+            connecting.Start();
+            using (var server = RawWebSocket.Accept(listener, out _))
+            {
+                server.Write(Encoding.ASCII.GetBytes("HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\n\r\n"));
+                connecting.Join();
+                Assert.False(client.IsConnected());
+                Assert.Equal("Status Websocket connection broken. 403", log.WaitFor("Status"));
+                Assert.Throws<ErrorInfo>(() => client.SendText("nobody hears this"));
+                Assert.True(server.ClosedByPeer());
+            }
+            listener.Stop();
+        }
+    }
+}
