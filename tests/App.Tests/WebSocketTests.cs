@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -17,16 +16,7 @@ namespace App.Tests
     /// <summary>Installs the self-signed *.fiche-server.example certificate once (scripts/install-cert.sh).</summary>
     public sealed class CertificateFixture
     {
-        public readonly string Folder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".fiche-cert");
-
-        public CertificateFixture()
-        {
-            using (var p = Process.Start(new ProcessStartInfo("bash", "\"" + Repo.Path("scripts/install-cert.sh") + "\"") { UseShellExecute = false }))
-            {
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
+        public readonly string Folder = Repo.InstallCertificate();
     }
 
     public class WebSocketTests : IClassFixture<CertificateFixture>

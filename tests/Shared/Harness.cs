@@ -42,6 +42,17 @@ namespace TestHarness
             return port;
         }
 
+        /// <summary>Runs scripts/install-cert.sh (once per machine); returns the folder with its .pfx and .pem.</summary>
+        public static string InstallCertificate()
+        {
+            using (var p = Process.Start(new ProcessStartInfo("bash", "\"" + Path("scripts/install-cert.sh") + "\"") { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception("install-cert.sh failed");
+            }
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".fiche-cert");
+        }
+
         /// <summary>Writes the dealership file as the programs read it from a working directory under Mono.</summary>
         public static void WriteDealership(string dir, int port, string auth) =>
             File.WriteAllText(System.IO.Path.Combine(dir, "\\CurrentDealership.txt"),

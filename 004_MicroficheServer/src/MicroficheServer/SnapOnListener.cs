@@ -116,14 +116,14 @@ namespace MicroficheServer
                 return;
             }
             var ficeData = FicheDataHelper.ProcessDocument(data);
-            if(ficeData.Request == MicroficheServerCore.Models.FicheData.RequestType.Inquiry)
+            if(ficeData.Request == MicroficheServerCore.Models.FicheData.RequestType.StockFile)
             {
                 Program.TheMainWindow.TextOut("Snapon processing inquiry");
-                var str = FicheDataHelper.ProcessMicroficheStockFileAsync(ficeData, FicheType.Long);
+                var str = FicheDataHelper.ProcessMicroficheStockFileAsync(ficeData, FicheType.Caldatra);
                 SendData(connectionId, str);
                 Program.TheMainWindow.TextOut("Sent Data: " + str);
                 
-            } else if(ficeData.Request == MicroficheServerCore.Models.FicheData.RequestType.PickTicket)
+            } else if(ficeData.Request == MicroficheServerCore.Models.FicheData.RequestType.Pickticket)
             {
                 // The acknowledgement echoes the request version. For example, version "2" gives
                 // "$V 2\nQUIT\n". It is sent before the ticket is forwarded.
