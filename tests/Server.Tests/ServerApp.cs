@@ -25,17 +25,26 @@ namespace Server.Tests
         public readonly string WorkDir = Repo.NewWorkDir();
         public readonly ApiStub Api = new ApiStub();
         public Thread UiThread;
+        public readonly string HlsmPath;
 
         public ServerApp()
         {
             Repo.InstallCertificate();
             Environment.CurrentDirectory = WorkDir;
-            Repo.WriteDealership(WorkDir, Api.Port, ApiStub.Auth);
+            // A stale FedAuth until a client sets the dealership up.
+            Repo.WriteDealership(WorkDir, Api.Port, "stale");
+            // A program for the Start command: a native "hlsm" that runs for a while.
+            var source = System.IO.Path.Combine(WorkDir, "hlsm.c");
+            System.IO.File.WriteAllText(source, "#include <unistd.h>\nint main(void){sleep(30);return 0;}\n");
+            HlsmPath = System.IO.Path.Combine(WorkDir, "hlsm");
+            System.Diagnostics.Process.Start("gcc", "-o \"" + HlsmPath + "\" \"" + source + "\"").WaitForExit();
             // No catalog enabled, so the FicheChoices dialog opens at start.
             var settings = Settings.Default;
             settings.HlsmEnabled = settings.AriEnabled = settings.AriWebEnabled = settings.HondaCdEnabled = false;
             settings.SnaponDesktopEnabled = settings.SnaponWebEnabled = false;
             settings.WsPortNo = "5655";
+            settings.HlsmFichePath = HlsmPath;
+            settings.AriFichePath = "/nonexistent/ARI.exe";
             settings.Trace = true;
             settings.Save();
             var main = typeof(MainWindow).Assembly.GetType("MicroficheServer.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);

@@ -24,9 +24,14 @@ public class ChooseTabOfDms : Form
             _tabs.Items.Add(tab);
         }
         _tabs.SelectedIndex = 0;
-        var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(156, 164) };
+        var ok = new Button { Text = "OK", Location = new Point(156, 164) };
         var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(237, 164) };
-        ok.Click += (s, e) => Selectedvalue = (_tabs.SelectedItem as ConnectionInformation)?.ConnectionId;
+        // The choice is kept before the dialog closes, so that Closed sees it.
+        ok.Click += (s, e) =>
+        {
+            Selectedvalue = (_tabs.SelectedItem as ConnectionInformation)?.ConnectionId;
+            DialogResult = DialogResult.OK;
+        };
         _tabs.DoubleClick += (s, e) => ok.PerformClick();
         Controls.Add(new Label { Text = "Send the pick ticket to:", Location = new Point(12, 12), AutoSize = true });
         Controls.AddRange(new Control[] { _tabs, ok, cancel });

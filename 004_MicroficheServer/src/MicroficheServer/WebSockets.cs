@@ -406,7 +406,7 @@ namespace MicroficheServer
                         Debug.Assert(theprogram != null, "exepath != null");
                         ProcessStartInfo startInfo = new ProcessStartInfo
                         {
-                            FileName = Path.GetFileName(theprogram),
+                            FileName = theprogram,
                             WorkingDirectory = Path.GetDirectoryName(theprogram),
                         };
                         string strchk = "WebSockets - Starting program " + startInfo.FileName + " in working directory " +
