@@ -184,5 +184,21 @@ namespace Server.Tests
             }
             tab.Client.Disconnect();
         }
+
+        [Fact]
+        public void K7_ShortShimReplyAfterAnXmlMessageLeavesTheListenerRunning()
+        {
+            // A not-found stock reply with no part is shorter than the "</FicheDatax>" end tag.
+            using (var shim = new TcpClient("127.0.0.1", 3500))
+            {
+                var reply = Encoding.UTF8.GetBytes("$V 4.0\nQUIT\n");
+                shim.GetStream().Write(reply, 0, reply.Length);
+                Assert.Equal(0, shim.GetStream().Read(new byte[1], 0, 1));
+            }
+            RunShim(PickTicketInput);
+            ServerApp.WaitFor(() => app.Lines().Count(l => l.Contains("Shim Received: {<?xml")) >= 4, "the next shim message");
+            // The listener is waiting for its next client again.
+            ServerApp.WaitFor(() => app.Lines().Count(l => l == "Shim Client issue AcceptAsync") > app.Lines().Count(l => l.StartsWith("OnAcceptCompleted")), "the listener");
+        }
     }
 }

@@ -276,7 +276,7 @@ namespace MicroficheServer
                 // expected closing tag, or fails to parse, the client is closed.
                 var len = _shmRead.Length;
                 var sublen = _shmendstring.Length;
-                var endstr = _shmRead.Substring((len-sublen), sublen);
+                var endstr = len >= sublen ? _shmRead.Substring(len - sublen, sublen) : null;
                 bool isvalid = false;
                 if (endstr == _shmendstring)
                 {
