@@ -10,12 +10,14 @@ namespace App.Tests
 {
     public class ForwardingTests
     {
-        private static ForwardingServer Start(ForwardingLog log, int forwardPort)
+        private readonly int port = Repo.FreePort();
+
+        private ForwardingServer Start(ForwardingLog log, int forwardPort)
         {
             var server = new ForwardingServer(log, null);
             server.SetForwardHost("127.0.0.1");
             server.SetForwardPort(forwardPort);
-            server.QX(Repo.FreePort());
+            server.QX(port);
             server.Listen();
             return server;
         }
@@ -44,7 +46,7 @@ namespace App.Tests
             var server = Start(log, ((IPEndPoint)host.LocalEndpoint).Port);
             var clientLog = new ClientLog();
             var client = new WebSocketClient(clientLog, null);
-            client.ConnectTo("ws://127.0.0.1:" + server.LocalPort + "/relay");
+            client.ConnectTo("ws://127.0.0.1:" + port + "/relay");
             log.WaitFor("Connected");
             client.SendText("ping the host");
             Assert.Equal("DataIn 0 ping the host", log.WaitFor("DataIn 0"));
@@ -62,7 +64,7 @@ namespace App.Tests
             var log = new ForwardingLog();
             var server = Start(log, Repo.FreePort());
             var clientLog = new ClientLog();
-            new WebSocketClient(clientLog, null).ConnectTo("ws://127.0.0.1:" + server.LocalPort + "/");
+            new WebSocketClient(clientLog, null).ConnectTo("ws://127.0.0.1:" + port + "/");
             Assert.Equal("Error 4201", log.WaitFor("Error"));
             Assert.Equal("Disconnected 1011", clientLog.WaitFor("Disconnected"));
             server.Shutdown();

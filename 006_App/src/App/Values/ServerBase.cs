@@ -49,9 +49,6 @@ namespace App.Values
         // The port to listen on (0: any free port).
         internal void QX(int port) { localPort = port; }
 
-        // The port listened on.
-        internal int LocalPort => listener != null ? ((IPEndPoint)listener.LocalEndpoint).Port : localPort;
-
         // Starts listening on every address and accepting clients.
         internal void Listen()
         {

@@ -3,7 +3,7 @@ using App.Values;
 
 namespace nsoftware.IPWorksWS{
 	/// <summary>
-	/// An error of the WebSocket component, with its numeric code.
+	/// An error of the WebSocket component.
 	/// </summary>
 	[System.Serializable]
 	public class IPWorksWSException : Exception {
@@ -14,21 +14,14 @@ namespace nsoftware.IPWorksWS{
 
 		public IPWorksWSException(string msg, Exception e) : base(msg, e) {}
 
-		protected IPWorksWSException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {
-			Code = info.GetInt32("Code");
-		}
+		protected IPWorksWSException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {}
 
 		[System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter=true)]
-		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) {
-			base.GetObjectData(info, context);
-			info.AddValue("Code", Code);
-		}
-
-		internal IPWorksWSException(ErrorInfo e) : base(e.Message, e) { Code = e.Code; }
+		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) { base.GetObjectData(info, context); }
 
 		/// <summary>
-		/// The error code.
+		/// The component's error, its code kept in the message's inner ErrorInfo.
 		/// </summary>
-		public int Code { get; }
+		internal IPWorksWSException(ErrorInfo e) : base(e.Message, e) {}
 	}
 }
