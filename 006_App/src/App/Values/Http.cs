@@ -102,6 +102,16 @@ namespace App.Values
             return lines[0];
         }
 
+        // Where the blank line that ends an HTTP head starts in data; -1 while it has not come.
+        internal static int EndOfHead(byte[] data)
+        {
+            for (int i = 0; i + 3 < data.Length; i++)
+            {
+                if (data[i] == '\r' && data[i + 1] == '\n' && data[i + 2] == '\r' && data[i + 3] == '\n') return i;
+            }
+            return -1;
+        }
+
         // The Sec-WebSocket-Accept value for a handshake key (RFC 6455).
         internal static string AcceptKey(string key)
         {

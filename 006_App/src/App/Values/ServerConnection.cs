@@ -60,11 +60,7 @@ namespace App.Values
         {
             head.Write(data, 0, data.Length);
             var bytes = head.ToArray();
-            int end = -1;
-            for (int i = 0; i + 3 < bytes.Length && end < 0; i++)
-            {
-                if (bytes[i] == '\r' && bytes[i + 1] == '\n' && bytes[i + 2] == '\r' && bytes[i + 3] == '\n') end = i;
-            }
+            int end = HeaderUtil.EndOfHead(bytes);
             if (end < 0) return;
             var headers = new List<HttpHeader>();
             var requestLine = HeaderUtil.Parse(Encoding.ASCII.GetString(bytes, 0, end), headers);

@@ -139,7 +139,7 @@ namespace App.Values
             }
             head.Write(data, 0, data.Length);
             var bytes = head.ToArray();
-            int end = IndexOfBlankLine(bytes);
+            int end = HeaderUtil.EndOfHead(bytes);
             if (end < 0) return;
             headBytes = new byte[end];
             Array.Copy(bytes, headBytes, end);
@@ -176,15 +176,6 @@ namespace App.Values
                 else if (key.Equals("secure", StringComparison.OrdinalIgnoreCase)) secure = true;
             }
             OnSetCookie(name, value, expires, domain, cookiePath, secure);
-        }
-
-        private static int IndexOfBlankLine(byte[] data)
-        {
-            for (int i = 0; i + 3 < data.Length; i++)
-            {
-                if (data[i] == '\r' && data[i + 1] == '\n' && data[i + 2] == '\r' && data[i + 3] == '\n') return i;
-            }
-            return -1;
         }
 
         // Data that arrives to go out as frames is sent.
