@@ -105,16 +105,29 @@ namespace App.Tests
             Assert.Throws<IPWorksWSException>(() => server.Listening = true);
         }
 
-        [Fact]
-        public void ClientAnswersPingsAndTheServersClose()
+        /// <summary>Starts the client connecting (on its own thread) to a hand-made server and accepts it there.</summary>
+        private static RawWebSocket ConnectToRawServer(WebSocketClient client, string path, out Thread connecting, out string request)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            connecting = new Thread(() => client.ConnectTo("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + path));
+            connecting.Start();
+            try
+            {
+                return RawWebSocket.Accept(listener, out request);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ClientAnswersPingsAndTheServersClose()
+        {
             var log = new ClientLog();
             var client = new WebSocketClient(log, null);
-            var connecting = new Thread(() => client.ConnectTo("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/feed"));
-            connecting.Start();
-            using (var server = RawWebSocket.Accept(listener, out var request))
+            using (var server = ConnectToRawServer(client, "/feed", out var connecting, out var request))
             {
                 Assert.StartsWith("GET /feed HTTP/1.1", request);
                 var key = System.Text.RegularExpressions.Regex.Match(request, "Sec-WebSocket-Key: (.*)\r\n").Groups[1].Value;
@@ -144,19 +157,14 @@ namespace App.Tests
                 Assert.Equal("Disconnected 1001", log.WaitFor("Disconnected"));
                 Assert.False(client.IsConnected());
             }
-            listener.Stop();
         }
 
         [Fact]
         public void RefusedUpgradeLeavesTheClientClosed()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
             var log = new ClientLog();
             var client = new WebSocketClient(log, null);
-            var connecting = new Thread(() => client.ConnectTo("ws://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/"));
-            connecting.Start();
-            using (var server = RawWebSocket.Accept(listener, out _))
+            using (var server = ConnectToRawServer(client, "/", out var connecting, out _))
             {
                 server.Write(Encoding.ASCII.GetBytes("HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\n\r\n"));
                 connecting.Join();
@@ -165,7 +173,6 @@ namespace App.Tests
                 Assert.Throws<ErrorInfo>(() => client.SendText("nobody hears this"));
                 Assert.True(server.ClosedByPeer());
             }
-            listener.Stop();
         }
     }
 }
