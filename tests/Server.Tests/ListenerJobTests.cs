@@ -19,17 +19,43 @@ namespace Server.Tests
     {
         private const string PickTicketInput = "$V 4.0\nDH 7\ndI 1\ndM HON\ndP 12345\ndQ 2\ndC 5.00\n";
 
-        /// <summary>A dealer web app: a WebSocket client over TLS, with a tab when one is named.</summary>
-        private static (WebSocketClient Client, ClientLog Log) WebApp(string tab = null)
+        /// <summary>
+        /// A dealer web app: a WebSocket client over TLS. A named tab is returned once the server has
+        /// read it, with the connection id the server gave it.
+        /// </summary>
+        private (WebSocketClient Client, ClientLog Log, string Id) WebApp(string tab = null)
         {
             var log = new ClientLog();
             var client = new WebSocketClient(log, null);
             client.ConnectTo("wss://127.0.0.1:5655/");
-            if (tab != null) client.SendText("{\"Command\":\"Init\",\"Value\":\"" + tab + "\"}");
-            return (client, log);
+            if (tab == null) return (client, log, null);
+            var echo = "Echoing '{\"Command\":\"Init\",\"Value\":\"" + tab + "\"}' to client ";
+            var before = app.Lines().Count(l => l.Contains(echo));
+            client.SendText("{\"Command\":\"Init\",\"Value\":\"" + tab + "\"}");
+            ServerApp.WaitFor(() => app.Lines().Count(l => l.Contains(echo)) > before, "the tab " + tab);
+            var line = app.Lines().Last(l => l.Contains(echo));
+            return (client, log, line.Substring(line.IndexOf(echo) + echo.Length).TrimEnd('\r', '\n', '.'));
         }
 
-        private string Dealership() => File.ReadAllText(Path.Combine(app.WorkDir, "\\CurrentDealership.txt"));
+        /// <summary>Closes a tab and waits until the server has dropped it: it hears of a close only after answering it.</summary>
+        private void CloseTab((WebSocketClient Client, ClientLog Log, string Id) web)
+        {
+            web.Client.Disconnect();
+            ServerApp.WaitFor(() => app.HasLine("Client " + web.Id + " has disconnected."), "the server to drop the tab");
+        }
+
+        /// <summary>The dealership file; empty while the server has deleted it to write it again.</summary>
+        private string Dealership()
+        {
+            try
+            {
+                return File.ReadAllText(Path.Combine(app.WorkDir, "\\CurrentDealership.txt"));
+            }
+            catch (FileNotFoundException)
+            {
+                return "";
+            }
+        }
 
         private void RunShim(string input)
         {
@@ -119,8 +145,8 @@ namespace Server.Tests
                 ((Button)choose.AcceptButton).PerformClick();
             });
             Assert.Equal("12345", (string)PickTicket(b.Log.WaitFor("DataIn"))["PartNumber"]);
-            a.Client.Disconnect();
-            b.Client.Disconnect();
+            CloseTab(a);
+            CloseTab(b);
 
             // A client with no tab: the window says so.
             var c2 = WebApp();
@@ -143,7 +169,7 @@ namespace Server.Tests
             Assert.Equal("DataIn 1 True", sender.Log.WaitFor("DataIn"));
             Assert.True(DateTime.Now - sent > TimeSpan.FromSeconds(0.9));
 
-            tab.Client.Disconnect();
+            CloseTab(tab);
             sender.Client.SendText(lines);
             Assert.Equal("DataIn 1 False", sender.Log.WaitFor("DataIn"));
             sender.Client.Disconnect();

@@ -57,7 +57,7 @@ namespace Server.Tests
             choices = app.OpenForm<FicheChoices>();
             app.Post(() => choices.Controls.OfType<Button>().First(b => b.Text == "Browse...").PerformClick());
             ServerApp.WaitFor(() => app.Ui(() => choices.OpenFile.Filter) == "exe files (*.exe)|*.exe", "the file dialog");
-            MonoRun.Xdotool("key Escape");
+            Assert.True(MonoRun.CloseWindow("Open", 20, key: "Escape"));
             app.Post(() =>
             {
                 choices.HlsmBox.Checked = true;

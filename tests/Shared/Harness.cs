@@ -101,8 +101,8 @@ namespace TestHarness
             }
         }
 
-        /// <summary>Waits for a window of this title (xdotool), then presses Enter in it.</summary>
-        public static bool CloseWindow(string title, int seconds)
+        /// <summary>Waits for a window of this title (xdotool), then presses the key (Enter) in it.</summary>
+        public static bool CloseWindow(string title, int seconds, string key = "Return")
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < until)
@@ -111,7 +111,7 @@ namespace TestHarness
                 if (id != null)
                 {
                     Thread.Sleep(300);
-                    Xdotool("key --window " + id.Trim() + " Return");
+                    Xdotool("key --window " + id.Trim() + " " + key);
                     return true;
                 }
                 Thread.Sleep(200);
