@@ -43,7 +43,8 @@ namespace Server.Tests
             settings.HlsmEnabled = settings.AriEnabled = settings.AriWebEnabled = settings.HondaCdEnabled = false;
             settings.SnaponDesktopEnabled = settings.SnaponWebEnabled = false;
             settings.WsPortNo = "5655";
-            settings.HlsmFichePath = HlsmPath;
+            // No HLSM program yet: J2 gives its path in the dialog and K3 starts it.
+            settings.HlsmFichePath = "";
             settings.AriFichePath = "/nonexistent/ARI.exe";
             settings.Trace = true;
             settings.Save();

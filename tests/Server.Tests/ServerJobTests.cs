@@ -51,7 +51,7 @@ namespace Server.Tests
             ServerApp.WaitFor(() => app.OpenForm<FicheChoices>() == null, "the dialog to close");
             Assert.False(Settings.Default.SnaponDesktopEnabled);
 
-            // Options > Set Fiche Finder: Browse offers .exe files; OK saves.
+            // Options > Set Fiche Finder: Browse offers .exe files; OK saves, and Start uses the path at once (K3).
             app.Post(() => ServerApp.Field<ToolStripMenuItem>(app.Window, "setFicheFinderToolStripMenuItem").PerformClick());
             ServerApp.WaitFor(() => app.OpenForm<FicheChoices>() != null, "the dialog");
             choices = app.OpenForm<FicheChoices>();
@@ -61,7 +61,7 @@ namespace Server.Tests
             app.Post(() =>
             {
                 choices.HlsmBox.Checked = true;
-                choices.HlsmPath.Text = "/opt/hlsm/HLSM.exe";
+                choices.HlsmPath.Text = app.HlsmPath;
                 choices.SnaponDesktopBox.Checked = true;
                 choices.SnaponDesktopPort.Text = "2399";
                 choices.OkButton.PerformClick();
@@ -70,7 +70,7 @@ namespace Server.Tests
             ServerApp.WaitFor(() => app.OpenForm<FicheChoices>() == null, "the dialog to close");
             Settings.Default.Reload();
             Assert.True(Settings.Default.HlsmEnabled);
-            Assert.Equal("/opt/hlsm/HLSM.exe", Settings.Default.HlsmFichePath);
+            Assert.Equal(app.HlsmPath, Settings.Default.HlsmFichePath);
             Assert.Equal("2399", Settings.Default.SnaponDesktopPort);
         }
 

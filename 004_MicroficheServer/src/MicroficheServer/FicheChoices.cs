@@ -167,6 +167,12 @@ public class FicheChoices : Form
         settings.SnaponWebPort = SnaponWebPort.Text;
         settings.WsPortNo = WsPort.Text;
         settings.Save();
+        // Start reads the program paths from Program, so the new ones take effect at once.
+        Program.Hlsmpath = settings.HlsmFichePath;
+        Program.AriPath = settings.AriFichePath;
+        Program.HondaPath = settings.HondaFichePath;
+        Program.SnapOnDesktopPath = settings.SnapOnFicheDesktopPath;
+        Program.SnapOnWebPath = settings.SnapOnFicheWebPath;
         if (restart && Program.TheMainWindow != null)
         {
             MessageBox.Show(this, Resources.FicheChoices_BtnOkClick_Application_restart_may_be_required, Text, MessageBoxButtons.OK);
