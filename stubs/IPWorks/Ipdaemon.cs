@@ -26,13 +26,11 @@ namespace nsoftware.IPWorks
 
     public class IpdaemonDisconnectedEventArgs : EventArgs
     {
-        public string ConnectionId { get; internal set; }
         public string Description { get; internal set; }
     }
 
     public class IpdaemonErrorEventArgs : EventArgs
     {
-        public string ConnectionId { get; internal set; }
         public string Description { get; internal set; }
     }
 
@@ -40,16 +38,13 @@ namespace nsoftware.IPWorks
     public class IpdaemonConnection
     {
         internal Socket Socket;
-        private volatile bool acceptData;
         internal readonly ManualResetEvent DataAccepted = new ManualResetEvent(false);
 
         /// <summary>Data events for this connection are raised only while this is true.</summary>
         public bool AcceptData
         {
-            get { return acceptData; }
             set
             {
-                acceptData = value;
                 if (value) DataAccepted.Set(); else DataAccepted.Reset();
             }
         }
@@ -77,7 +72,6 @@ namespace nsoftware.IPWorks
         /// <summary>true binds and accepts clients; false stops accepting.</summary>
         public bool Listening
         {
-            get { return listener != null; }
             set
             {
                 if (value && listener == null)
@@ -145,11 +139,11 @@ namespace nsoftware.IPWorks
             catch (Exception e)
             {
                 reason = e.Message;
-                OnError?.Invoke(this, new IpdaemonErrorEventArgs { ConnectionId = id, Description = e.Message });
+                OnError?.Invoke(this, new IpdaemonErrorEventArgs { Description = e.Message });
             }
             lock (connections) connections.Remove(id);
             connection.Socket.Close();
-            OnDisconnected?.Invoke(this, new IpdaemonDisconnectedEventArgs { ConnectionId = id, Description = reason });
+            OnDisconnected?.Invoke(this, new IpdaemonDisconnectedEventArgs { Description = reason });
         }
 
         protected override void Dispose(bool disposing)

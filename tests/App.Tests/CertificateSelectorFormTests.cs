@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using App.Values;
+using TestHarness;
 using Xunit;
 
 namespace App.Tests
@@ -22,9 +24,15 @@ namespace App.Tests
         {
             public ListView UserList => userCertList;
             public ListView PfxList => pfxCertList;
+            public TextBox PfxPassword => pfxPasswordBox;
             public TextBox PemKey => pemKeyText;
             public Button Ok => okButton;
-            public void Select(CertificateEntry entry) => SetSelectedCertificate(entry);
+            public void OpenPfx(string password)
+            {
+                mainTabs.SelectedTab = pfxTab;
+                pfxPasswordBox.Text = password;
+                pfxOpenButton.PerformClick();
+            }
             public void OpenPem(string path)
             {
                 mainTabs.SelectedTab = pemTab;
@@ -71,15 +79,20 @@ namespace App.Tests
         {
             WithForm(form =>
             {
-                form.Select(new CertificateEntry(2, Path.Combine(certificate.Folder, "fiche-server.pfx"), "fiche", "*"));
+                // Open asks for the file; a wrong password asks for it again.
+                var answers = Task.Run(() =>
+                    MonoRun.CloseWindow("Open", 20, Path.Combine(certificate.Folder, "fiche-server.pfx")) &&
+                    MonoRun.CloseWindow("Enter Password", 20, "fiche"));
+                form.OpenPfx("wrong");
+                Assert.True(answers.Result);
                 Assert.Equal("*.fiche-server.example", form.PfxList.Items[0].Text);
+                Assert.Equal("fiche", form.PfxPassword.Text);
                 Assert.True(form.Ok.Enabled);
 
                 form.OpenPem(Path.Combine(certificate.Folder, "fiche-server.pem"));
                 Assert.StartsWith("-----BEGIN PRIVATE KEY-----", form.PemKey.Text);
                 Assert.Contains("-----BEGIN CERTIFICATE-----", form.PemKey.Text);
             });
-            Assert.ThrowsAny<Exception>(() => new CertificateEntry(2, Path.Combine(certificate.Folder, "fiche-server.pfx"), "wrong", "*"));
         }
     }
 }

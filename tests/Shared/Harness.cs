@@ -101,8 +101,8 @@ namespace TestHarness
             }
         }
 
-        /// <summary>Waits for a window of this title (xdotool), then presses the key (Enter) in it.</summary>
-        public static bool CloseWindow(string title, int seconds, string key = "Return")
+        /// <summary>Waits for a window of this title (xdotool), types the text when given, then presses the key (Enter) in it.</summary>
+        public static bool CloseWindow(string title, int seconds, string text = null, string key = "Return")
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < until)
@@ -111,6 +111,7 @@ namespace TestHarness
                 if (id != null)
                 {
                     Thread.Sleep(300);
+                    if (text != null) Xdotool("type --window " + id.Trim() + " \"" + text + "\"");
                     Xdotool("key --window " + id.Trim() + " " + key);
                     return true;
                 }

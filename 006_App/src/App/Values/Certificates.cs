@@ -12,8 +12,8 @@ namespace App.Values
     /// </summary>
     internal sealed class CertificateEntry
     {
-        private const int User = 0, Machine = 1, PfxFile = 2, PemKeyFile = 6, PublicKeyFile = 8, PublicKeyBlob = 9,
-            SshPublicKeyBlob = 10, SshPublicKeyFile = 13, PpkFile = 14;
+        private const int User = 0, Machine = 1, PemKeyFile = 6, PublicKeyFile = 8, PublicKeyBlob = 9,
+            SshPublicKeyFile = 13, PpkFile = 14;
 
         private readonly int storeType;
         private readonly byte[] store;
@@ -83,11 +83,6 @@ namespace App.Values
                     {
                         certStore.Close();
                     }
-                    break;
-                case PfxFile:
-                    var collection = new X509Certificate2Collection();
-                    collection.Import(store, password, X509KeyStorageFlags.Exportable);
-                    certificate = Find(collection, subject);
                     break;
                 case PemKeyFile:
                     var pem = File.ReadAllText(store);
@@ -168,20 +163,7 @@ namespace App.Values
         internal byte[] GetEncoded() { return encoded; }
 
         // The certificate with its private key, for a TLS server.
-        internal X509Certificate2 X509()
-        {
-            if (certificate == null || certificate.HasPrivateKey || (storeType != User && storeType != Machine)) return certificate;
-            var certStore = CertificateManager.OpenStore(ByteConverter.ToText(store), storeType == User ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
-            try
-            {
-                var found = certStore.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false);
-                return found.Count > 0 ? found[0] : certificate;
-            }
-            finally
-            {
-                certStore.Close();
-            }
-        }
+        internal X509Certificate2 X509() { return certificate; }
     }
 
     /// <summary>
@@ -193,7 +175,6 @@ namespace App.Values
         private int certStoreType;
         private string certStorePassword = "";
         private byte[] certStore = new byte[0];
-        private CertificateEntry certificate;
 
         private static readonly StoreName[] StoreNames =
         {
@@ -218,8 +199,8 @@ namespace App.Values
 
         internal void SetCertStore(byte[] value) { certStore = value; }
 
-        // The certificate chosen for use.
-        internal void SetCertificate(CertificateEntry value) { certificate = value; }
+        // The certificate chosen for use; nothing here reads it.
+        internal void SetCertificate(CertificateEntry value) { }
 
         // Names the current user's stores that exist.
         internal void ListUserStores() { ListStores(StoreLocation.CurrentUser); }

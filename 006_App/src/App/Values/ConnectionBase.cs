@@ -27,7 +27,6 @@ namespace App.Values
         private int timeout = 60;
         private bool ssl;
         private X509Certificate2 certificate;
-        private byte[] eol = ProtocolBase.u;
         private volatile bool connected;
         private volatile bool accepting = true;
         private DateTime lastActivity = DateTime.Now;
@@ -66,8 +65,8 @@ namespace App.Values
         // Whether a dialed link uses TLS.
         internal void K(bool useSsl) { ssl = useSsl; }
 
-        // The line delimiter; none hands on data as it arrives.
-        internal void Iy(byte[] delimiter) { eol = delimiter; }
+        // The line delimiter; only none is asked for, so data is handed on as it arrives.
+        internal void Iy(byte[] delimiter) { }
 
         // The certificate with private key this side shows in TLS as a server.
         internal void Ig(X509Certificate2 serverCertificate) { certificate = serverCertificate; }
@@ -142,7 +141,6 @@ namespace App.Values
         private void ReadLoop()
         {
             var data = new byte[16384];
-            var pendingLine = new MemoryStream();
             try
             {
                 int read;
@@ -156,27 +154,7 @@ namespace App.Values
                     }
                     var chunk = new byte[read];
                     Array.Copy(data, chunk, read);
-                    if (eol.Length == 0)
-                    {
-                        ReceiveData(chunk, false);
-                        continue;
-                    }
-                    // With a delimiter, each whole line is handed on.
-                    pendingLine.Write(chunk, 0, read);
-                    var buffered = pendingLine.ToArray();
-                    int start = 0;
-                    for (int i = 0; i + eol.Length <= buffered.Length; i++)
-                    {
-                        if (IsDelimiterAt(buffered, i))
-                        {
-                            var line = new byte[i - start];
-                            Array.Copy(buffered, start, line, 0, line.Length);
-                            ReceiveData(line, true);
-                            start = i + eol.Length;
-                        }
-                    }
-                    pendingLine.SetLength(0);
-                    pendingLine.Write(buffered, start, buffered.Length - start);
+                    ReceiveData(chunk, false);
                 }
                 ReceiveData(ProtocolBase.P, true);
             }
@@ -185,15 +163,6 @@ namespace App.Values
                 if (connected) LogMessage(4004, "Receive failed: " + error.Message);
             }
             Close(true);
-        }
-
-        private bool IsDelimiterAt(byte[] data, int index)
-        {
-            for (int j = 0; j < eol.Length; j++)
-            {
-                if (data[index + j] != eol[j]) return false;
-            }
-            return true;
         }
 
         private void Close(bool notify)

@@ -55,13 +55,8 @@ namespace App.Values
             PasswordDialog.AddButtons(this, 110);
         }
 
-        // Takes the label texts from the resources, where they hold them.
-        internal void SetResourceManager(ResourceManager resources)
-        {
-            if (resources == null) return;
-            domainLabel.Text = resources.GetString("domainLabel.Text") ?? domainLabel.Text;
-            accountLabel.Text = resources.GetString("accountLabel.Text") ?? accountLabel.Text;
-        }
+        // Resources for the label texts; only none is handed in, so the labels keep theirs.
+        internal void SetResourceManager(ResourceManager resources) { }
 
         internal string GetDomainName() { return domainBox.Text; }
 

@@ -12,13 +12,6 @@ namespace App.Values
         private readonly string name;
         private readonly string value;
 
-        public HttpMessage(string setting)
-        {
-            int eq = setting.IndexOf('=');
-            name = (eq < 0 ? setting : setting.Substring(0, eq)).Trim();
-            value = eq < 0 ? null : setting.Substring(eq + 1).Trim();
-        }
-
         // Whether the setting has this name, in any case.
         internal bool x(string settingName) { return string.Equals(name, settingName, StringComparison.OrdinalIgnoreCase); }
 

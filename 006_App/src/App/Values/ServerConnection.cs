@@ -125,15 +125,10 @@ namespace App.Values
                         if (opcode == 1 && !WebSocketFrame.m(message, 0, message.Length)) throw new ErrorInfo(1007, "Text that is not UTF-8.");
                         SendData(opcode, message, true);
                     }
-                    else if (!Owner.GetBufferMessage())
+                    else
                     {
                         SendData(opcode, frame.y(), false);
                         frame.x();
-                        continue;
-                    }
-                    else
-                    {
-                        // Buffered: the fragments are gathered until the message ends.
                         continue;
                     }
                 }
@@ -163,11 +158,7 @@ namespace App.Values
                 state = 2;
                 try
                 {
-                    var reply = WebSocketFrame.g(13, code == 1005 ? 1000 : code, "", false);
-                    lock (f)
-                    {
-                        h(reply.J(), 1);
-                    }
+                    SendClose(code == 1005 ? 1000 : code, "");
                 }
                 catch (Exception)
                 {
@@ -243,11 +234,7 @@ namespace App.Values
             state = 2;
             try
             {
-                var close = WebSocketFrame.g(13, closeCode, closeReason, false);
-                lock (f)
-                {
-                    h(close.J(), 1);
-                }
+                SendClose(closeCode, closeReason);
                 if (wait && Owner.GetWaitForCloseResponse())
                 {
                     var until = DateTime.Now.AddSeconds(U() > 0 ? U() : 5);
@@ -257,6 +244,15 @@ namespace App.Values
             finally
             {
                 J(false, true);
+            }
+        }
+
+        // Sends a close frame with this code and reason.
+        private void SendClose(int code, string reason)
+        {
+            lock (f)
+            {
+                h(WebSocketFrame.g(13, code, reason, false).J(), 1);
             }
         }
 

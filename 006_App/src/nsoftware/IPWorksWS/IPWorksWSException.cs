@@ -16,9 +16,6 @@ namespace nsoftware.IPWorksWS{
 
 		protected IPWorksWSException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {}
 
-		[System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter=true)]
-		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) { base.GetObjectData(info, context); }
-
 		/// <summary>
 		/// The component's error, its code kept in the message's inner ErrorInfo.
 		/// </summary>

@@ -9,8 +9,6 @@ public class WsserverConnectedEventArgs : EventArgs{
     get { return _ConnectionId; }
   }
   internal string _ConnectionId = null;
-
-  public WsserverConnectedEventArgs() {}
 }
 
 /// <summary>
@@ -21,12 +19,10 @@ public class WsserverWebSocketOpenRequestEventArgs : EventArgs{
     get { return _ConnectionId; }
   }
   internal string _ConnectionId = null;
-
-  public WsserverWebSocketOpenRequestEventArgs() {}
 }
 
 /// <summary>
-/// Event data for a message or fragment from a client; Text decodes it using Charset.
+/// Event data for a message or fragment from a client; Text decodes it as UTF-8.
 /// </summary>
 public class WsserverDataInEventArgs : EventArgs{
   public string ConnectionId {
@@ -35,13 +31,9 @@ public class WsserverDataInEventArgs : EventArgs{
   internal string _ConnectionId = null;
 
   public string Text {
-    get { return App.Values.EncodingHelper.R(_TextB, Charset); }
+    get { return App.Values.EncodingHelper.R(_TextB, null); }
   }
   internal byte[] _TextB = null;
-
-  internal string Charset = null;
-
-  public WsserverDataInEventArgs() {}
 }
 
 /// <summary>
@@ -52,8 +44,6 @@ public class WsserverDisconnectedEventArgs : EventArgs{
     get { return _ConnectionId; }
   }
   internal string _ConnectionId = null;
-
-  public WsserverDisconnectedEventArgs() {}
 }
 
 }
