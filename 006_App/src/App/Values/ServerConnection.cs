@@ -156,14 +156,7 @@ namespace App.Values
                 closeCode = code;
                 closeReason = reason.Length > 0 ? reason : WebSocketFrame.y(code);
                 state = 2;
-                try
-                {
-                    SendClose(code == 1005 ? 1000 : code, "");
-                }
-                catch (Exception)
-                {
-                    // the client may already be gone
-                }
+                SendClose(code == 1005 ? 1000 : code, "");
             }
             J(false, true);
         }
@@ -250,9 +243,16 @@ namespace App.Values
         // Sends a close frame with this code and reason.
         private void SendClose(int code, string reason)
         {
-            lock (f)
+            try
             {
-                h(WebSocketFrame.g(13, code, reason, false).J(), 1);
+                lock (f)
+                {
+                    h(WebSocketFrame.g(13, code, reason, false).J(), 1);
+                }
+            }
+            catch (Exception)
+            {
+                // the client may already be gone
             }
         }
 
