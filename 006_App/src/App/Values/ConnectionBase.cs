@@ -143,15 +143,17 @@ namespace App.Values
             var data = new byte[16384];
             try
             {
-                int read;
-                while ((read = stream.Read(data, 0, data.Length)) > 0)
+                while (true)
                 {
+                    int read = stream.Read(data, 0, data.Length);
                     lastActivity = DateTime.Now;
-                    // Held data waits for Is(true), but no longer than the timeout.
+                    // Held data, and the end of the input after it, waits for Is(true), but no
+                    // longer than the timeout.
                     while (!accepting && connected && (timeout <= 0 || (DateTime.Now - lastActivity).TotalSeconds < timeout))
                     {
                         Thread.Sleep(5);
                     }
+                    if (read <= 0) break;
                     var chunk = new byte[read];
                     Array.Copy(data, chunk, read);
                     ReceiveData(chunk, false);
