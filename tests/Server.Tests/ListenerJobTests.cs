@@ -29,9 +29,10 @@ namespace Server.Tests
             var client = new WebSocketClient(log, null);
             client.ConnectTo("wss://127.0.0.1:5655/");
             if (tab == null) return (client, log, null);
-            var echo = "Echoing '{\"Command\":\"Init\",\"Value\":\"" + tab + "\"}' to client ";
+            var init = "{\"Command\":\"Init\",\"Value\":\"" + tab + "\"}";
+            var echo = "Echoing '" + init + "' to client ";
             var before = app.Lines().Count(l => l.Contains(echo));
-            client.SendText("{\"Command\":\"Init\",\"Value\":\"" + tab + "\"}");
+            client.SendText(init);
             ServerApp.WaitFor(() => app.Lines().Count(l => l.Contains(echo)) > before, "the tab " + tab);
             var line = app.Lines().Last(l => l.Contains(echo));
             return (client, log, line.Substring(line.IndexOf(echo) + echo.Length).TrimEnd('\r', '\n', '.'));
