@@ -50,7 +50,7 @@ namespace MicroficheServer
 
                     _wsserver1.UseSSL = true;
                     _wsserver1.SSLCert = certs.Cert;
-                    _wsserver1.LocalPort = Convert.ToInt16(Program.WsPortNo);
+                    _wsserver1.LocalPort = Convert.ToInt32(Program.WsPortNo);
                     _wsserver1.InvokeThrough = Program.TheMainWindow;
 
                     _wsserver1.Listening = true;
@@ -290,7 +290,19 @@ namespace MicroficheServer
             if (TransfromDx1MicroFicheData(e.Text,e.ConnectionId))
                 return;
             Program.TheMainWindow.SetText("WebSockets - Echoing '" + e.Text + "' to client " + e.ConnectionId + ".\r\n");
-            Commands commands = JsonConvert.DeserializeObject<Commands>(e.Text);
+            Commands commands;
+            try
+            {
+                commands = JsonConvert.DeserializeObject<Commands>(e.Text);
+            }
+            catch (JsonException)
+            {
+                return;
+            }
+            if (commands == null)
+            {
+                return;
+            }
             if (commands.Command == "Init")
             {
                 foreach (ConnectionInformation connectionInformation in _connections)
@@ -431,7 +443,15 @@ namespace MicroficheServer
             }
             ficheDataString = ficheDataString.Replace("dx1fichedata:", string.Empty);
             Program.TheMainWindow.TextOut("MicroFiche WebSockets - Data in client id " + connectionId);
-            var lines = JsonConvert.DeserializeObject<IEnumerable<FicheLineDataFromCaldatra>>(ficheDataString);
+            IEnumerable<FicheLineDataFromCaldatra> lines;
+            try
+            {
+                lines = JsonConvert.DeserializeObject<IEnumerable<FicheLineDataFromCaldatra>>(ficheDataString);
+            }
+            catch (JsonException)
+            {
+                return false;
+            }
             if (lines == null)
             {
                 return false;
@@ -473,10 +493,21 @@ namespace MicroficheServer
         }
         private void OnTimedEvent(object sender, EventArgs e)
         {
-            _timer.Stop();
+            // Each reply has its own timer: the one that ticked is stopped and released.
+            var timer = (Timer)sender;
+            timer.Stop();
 
-            dynamic d = _timer.Tag;
-            _wsserver1.SendText(d.connectionId, d.returnValue);
+            dynamic d = timer.Tag;
+            timer.Dispose();
+            try
+            {
+                _wsserver1.SendText(d.connectionId, d.returnValue);
+            }
+            catch (IPWorksWSException ex)
+            {
+                // the client closed before its reply was due
+                Program.TheMainWindow.SetText("Error:" + ex.Message);
+            }
         }
 
         private void Wsserver1OnOnDisconnected(object sender, WsserverDisconnectedEventArgs e)
