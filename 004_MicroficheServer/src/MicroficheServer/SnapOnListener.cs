@@ -103,9 +103,16 @@ namespace MicroficheServer
 
             // This logs only the final chunk, not the whole buffered request.
             Program.TheMainWindow.TextOut("Snapon received request " + e.Text);
-            ProcessDocument(e.ConnectionId, _sb.ToString());
-            // The buffer is cleared after processing so the next request starts empty.
-            _sb.Clear();
+            try
+            {
+                ProcessDocument(e.ConnectionId, _sb.ToString());
+            }
+            finally
+            {
+                // The buffer is cleared after processing, also when it fails, so the next request
+                // starts empty.
+                _sb.Clear();
+            }
         }
 
         private void ProcessDocument(string connectionId, string data)
