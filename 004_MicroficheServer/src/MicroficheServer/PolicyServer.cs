@@ -68,6 +68,11 @@ namespace MicroficheServer
                 // A failed accept ends the accept loop, so no further clients are taken.
                 return;
             }
+            catch (ObjectDisposedException)
+            {
+                // closed while the accept was pending
+                return;
+            }
 
             var pc = new PolicyConnection(client, _policy);
             // Re-armed after each client so that one accept is always pending.
