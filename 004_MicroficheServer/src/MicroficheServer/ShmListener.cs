@@ -28,12 +28,13 @@ namespace MicroficheServer
         private Socket _listenSocket; // the socket used to listen for incoming connection requests
         private int _numConnectedSockets;        // the total number of clients connected to the server 
         private string _shmRead;
+        private readonly object _readLock = new object();
         private int _totalBytesRead;           // counter of the total # bytes received by the server
         /// <summary>
-        /// Static, so every instance shares it. Start acquires it and Stop releases it, and
-        /// ReleaseMutex throws unless it is called on the thread that acquired it.
+        /// Each instance has its own, which its Dispose releases. Start acquires it and Stop
+        /// releases it, and ReleaseMutex throws unless it is called on the thread that acquired it.
         /// </summary>
-        private static readonly Mutex mutex = new Mutex();
+        private readonly Mutex mutex = new Mutex();
 
         private bool _disposed;
 
@@ -117,14 +118,15 @@ namespace MicroficheServer
             }
             token?.Close();
 
+            // Free the SocketAsyncEventArg so they can be reused by another client, before its slot
+            // lets the next accept take them
+            _readWritePool.Push(e);
             // decrement the counter keeping track of the total number of clients connected to the server
             _semaphoreAcceptedClients.Release();
             Interlocked.Decrement(ref _numConnectedSockets);
             string str = "A Shim client has been disconnected from the server. There are {" +
                          _numConnectedSockets + "} clients connected to the server";
             Program.TheMainWindow.TextOut(str);
-            // Free the SocketAsyncEventArg so they can be reused by another client
-            _readWritePool.Push(e);
         }
 
         internal void Init()
@@ -189,7 +191,7 @@ namespace MicroficheServer
 
             Debug.Assert(e != null);
 
-            if (e.BytesTransferred > 0)
+            if (e.SocketError == SocketError.Success)
             {
                 Interlocked.Increment(ref _numConnectedSockets);
 
@@ -197,6 +199,17 @@ namespace MicroficheServer
                              "} clients connected to the server";
                 Program.TheMainWindow.TextOut(str);
 
+            }
+            else
+            {
+                // No client: the slot taken for this accept is given back. An aborted accept means
+                // the listening socket has closed.
+                _semaphoreAcceptedClients.Release();
+                if (e.SocketError != SocketError.OperationAborted)
+                {
+                    StartAccept(e);
+                }
+                return;
             }
             SocketAsyncEventArgs readEventArgs = _readWritePool.Pop();
             readEventArgs.UserToken = e.AcceptSocket;
@@ -235,64 +248,69 @@ namespace MicroficheServer
 
                 const string xmldec = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                 
-                var xmldecLen = xmldec.Length;
-                _shmRead = readString;
-                if (readString.Length >= xmldecLen)
-                {
-
-                    // Framing rule: a message starts with the exact 38-character declaration,
-                    // followed straight away by a 12-character root tag. Every known tag is padded
-                    // to 12 characters, for example "<FicheDatax>", so any new tag must be too.
-                    if (readString.Substring(0, xmldecLen) == xmldec)
-                    {
-                        var nodelen = ("<MicroFiche>").Length;
-                        var nodeName = readString.Substring(xmldecLen, nodelen);
-
-                        if (nodeName == "<FicheDatax>")
-                        {
-                            _shmendstring = "</FicheDatax>";
-                        }
-                        if (nodeName == "<MicroFiche>")
-                        {
-                            _shmendstring = "</MicroFiche>";
-                            
-                        }
-                        if (nodeName == "<Printingxx>")
-                        {
-                            _shmendstring = "</Printingxx>";
-                        }
-
-                        if (nodeName == "<InitShimxx>")
-                        {
-                            _shmendstring = "</InitShimxx>";
-                        }
-                    }
-                    else
-                    {
-                        _shmRead += readString;
-                    }
-                }
-                // A message must arrive whole in one receive. If the text does not end with the
-                // expected closing tag, or fails to parse, the client is closed.
-                var len = _shmRead.Length;
-                var sublen = _shmendstring.Length;
-                var endstr = len >= sublen ? _shmRead.Substring(len - sublen, sublen) : null;
                 bool isvalid = false;
-                if (endstr == _shmendstring)
+                // One receive at a time: the text and the end tag below are shared by all clients.
+                lock (_readLock)
                 {
-                    using (TextReader reader = new StringReader(_shmRead))
+                    var xmldecLen = xmldec.Length;
+                    _shmRead = readString;
+                    if (readString.Length >= xmldecLen)
                     {
-                        try
+
+                        // Framing rule: a message starts with the exact 38-character declaration,
+                        // followed straight away by a 12-character root tag. Every known tag is padded
+                        // to 12 characters, for example "<FicheDatax>", so any new tag must be too.
+                        if (readString.Substring(0, xmldecLen) == xmldec)
                         {
-                            XDocument doc = XDocument.Load(reader);
-                            ShmProcessDocument(doc);
-                            isvalid = true;
+                            var nodelen = ("<MicroFiche>").Length;
+                            var nodeName = readString.Length >= xmldecLen + nodelen ? readString.Substring(xmldecLen, nodelen) : null;
+
+                            if (nodeName == "<FicheDatax>")
+                            {
+                                _shmendstring = "</FicheDatax>";
+                            }
+                            if (nodeName == "<MicroFiche>")
+                            {
+                                _shmendstring = "</MicroFiche>";
+                            
+                            }
+                            if (nodeName == "<Printingxx>")
+                            {
+                                _shmendstring = "</Printingxx>";
+                            }
+
+                            if (nodeName == "<InitShimxx>")
+                            {
+                                _shmendstring = "</InitShimxx>";
+                            }
                         }
-                        catch
+                        else
                         {
-                            isvalid = false;
-                            Program.TheMainWindow.TextOut("Already Sent to socket");
-                            Program.TheMainWindow.TextOut(_shmRead);
+                            // Taken as it is, not added a second time to the text set above.
+                            _shmRead = readString;
+                        }
+                    }
+                    // A message must arrive whole in one receive. If the text does not end with the
+                    // expected closing tag, or fails to parse, the client is closed.
+                    var len = _shmRead.Length;
+                    var sublen = _shmendstring.Length;
+                    var endstr = len >= sublen ? _shmRead.Substring(len - sublen, sublen) : null;
+                    if (endstr == _shmendstring)
+                    {
+                        using (TextReader reader = new StringReader(_shmRead))
+                        {
+                            try
+                            {
+                                XDocument doc = XDocument.Load(reader);
+                                ShmProcessDocument(doc);
+                                isvalid = true;
+                            }
+                            catch
+                            {
+                                isvalid = false;
+                                Program.TheMainWindow.TextOut("Already Sent to socket");
+                                Program.TheMainWindow.TextOut(_shmRead);
+                            }
                         }
                     }
                 }
