@@ -45,8 +45,14 @@ internal static class Program
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
         // Carries saved settings over from the previous deployed version, so an update does not
-        // look unconfigured and prompt again.
-        Properties.Settings.Default.Upgrade();
+        // look unconfigured and prompt again. Only once per version: later starts keep what this
+        // version has saved.
+        if (Properties.Settings.Default.UpgradeRequired)
+        {
+            Properties.Settings.Default.Upgrade();
+            Properties.Settings.Default.UpgradeRequired = false;
+            Properties.Settings.Default.Save();
+        }
         // The catalog dialog appears only when every catalog flag is off and no port is stored.
         if (!Properties.Settings.Default.HlsmEnabled && !Properties.Settings.Default.AriEnabled &&
             !Properties.Settings.Default.AriWebEnabled && !Properties.Settings.Default.HondaEnabled

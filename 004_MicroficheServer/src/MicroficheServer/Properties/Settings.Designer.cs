@@ -364,6 +364,21 @@ namespace MicroficheServer.Properties
 			}
 		}
 
+		[UserScopedSetting]
+		[DebuggerNonUserCode]
+		[DefaultSettingValue("True")]
+		public bool UpgradeRequired
+		{
+			get
+			{
+				return (bool)this["UpgradeRequired"];
+			}
+			set
+			{
+				this["UpgradeRequired"] = value;
+			}
+		}
+
 		[DefaultSettingValue("False")]
 		[DebuggerNonUserCode]
 		[UserScopedSetting]
