@@ -80,6 +80,9 @@ namespace Server.Tests
             Assert.Equal(ApiStub.Auth, (string)saved["FicheAuth"]);
 
             web.Client.SendText("{\"Command\":\"SetupOrgAndDealer\",\"Value\":\"http:,elsewhere,org0\"}");
+            // Text that is no command leaves the link open.
+            web.Client.SendText("not a command");
+            web.Client.SendText("null");
             web.Client.SendText("{\"Command\":\"Init\",\"Value\":\"after\"}");
             ServerApp.WaitFor(() => app.HasLine("Echoing '{\"Command\":\"Init\",\"Value\":\"after\"}'"), "the next command");
             Assert.Contains("org9", Dealership());
@@ -92,9 +95,13 @@ namespace Server.Tests
             var web = WebApp("Tab A");
             var asked = DateTime.Now;
             web.Client.SendText("{\"Command\":\"FicheList\"}");
+            web.Client.SendText("{\"Command\":\"FicheList\"}");
             var answer = web.Log.WaitFor("DataIn");
             Assert.True(DateTime.Now - asked > TimeSpan.FromSeconds(0.9));
             Assert.Equal("DataIn 1 V20180328:{\"MicroficheList\":[\"HLSM\",\"Snap-on Parts Manager Pro\"]}", answer);
+            // Each request is answered once.
+            Assert.Equal(answer, web.Log.WaitFor("DataIn"));
+            Assert.Throws<TimeoutException>(() => web.Log.WaitFor("DataIn", 2));
             web.Client.Disconnect();
         }
 
@@ -193,10 +200,18 @@ namespace Server.Tests
                         System.Threading.Thread.Sleep(100);
                     }
                     var answer = new StringBuilder();
-                    while (!answer.ToString().EndsWith("QUIT\n")) answer.Append((char)stream.ReadByte());
+                    int b;
+                    while (!answer.ToString().EndsWith("QUIT\n") && (b = stream.ReadByte()) >= 0) answer.Append((char)b);
                     return answer.ToString();
                 }
 
+                // A request that fails (an empty dI) is answered by nothing, and the next one starts afresh.
+                using (var failing = new TcpClient("127.0.0.1", int.Parse(Settings.Default.SnaponDesktopPort)))
+                {
+                    var bad = Encoding.UTF8.GetBytes("$V 2\n$H Snap-on Parts Manager Pro\nDH 7\ndI \nQUIT\n");
+                    failing.GetStream().Write(bad, 0, bad.Length);
+                    Assert.Equal(-1, failing.GetStream().ReadByte());
+                }
                 const string found = "$V 4.0\nsI 11191-HA5-306\nsB A1\nsO 4\nsZ 1\nsC 3.10\nsD Gasket\nsS 5.99\nsP 5.50\npU EA\nsA ok\nQUIT\n";
                 Assert.Equal(found, Ask("$V 2\n$H Snap-on Parts Manager Pro\nSE HON\n", "sI 11191-HA5-306\nQUIT\n"));
                 Assert.Equal("$V 4.0\nsI ZZ-1\nQUIT\n", Ask("$V 2\n$H Snap-on Parts Manager Pro\nSE HON\nsI zz-1\nQUIT\n"));
@@ -215,15 +230,30 @@ namespace Server.Tests
         [Fact]
         public void K7_ShortShimReplyAfterAnXmlMessageLeavesTheListenerRunning()
         {
-            // A not-found stock reply with no part is shorter than the "</FicheDatax>" end tag.
+            // A not-found stock reply with no part is shorter than the "</FicheDatax>" end tag, and
+            // a declaration with no root tag after it is shorter than the declaration and the tag.
+            foreach (var text in new[] { "$V 4.0\nQUIT\n", "<?xml version=\"1.0\" encoding=\"utf-8\"?><a/>" })
+            {
+                using (var shim = new TcpClient("127.0.0.1", 3500))
+                {
+                    var reply = Encoding.UTF8.GetBytes(text);
+                    shim.GetStream().Write(reply, 0, reply.Length);
+                    Assert.Equal(0, shim.GetStream().Read(new byte[1], 0, 1));
+                }
+            }
+            var received = app.Lines().Count(l => l.Contains("Shim Received: {<?xml"));
+            RunShim(PickTicketInput);
+            ServerApp.WaitFor(() => app.Lines().Count(l => l.Contains("Shim Received: {<?xml")) > received, "the next shim message");
+
+            // A document without the declaration is read once, as it came.
+            var tab = WebApp("Tab G");
             using (var shim = new TcpClient("127.0.0.1", 3500))
             {
-                var reply = Encoding.UTF8.GetBytes("$V 4.0\nQUIT\n");
-                shim.GetStream().Write(reply, 0, reply.Length);
-                Assert.Equal(0, shim.GetStream().Read(new byte[1], 0, 1));
+                var xml = Encoding.UTF8.GetBytes("<FicheDatax><PickTicket><PN>777</PN></PickTicket></FicheDatax>");
+                shim.GetStream().Write(xml, 0, xml.Length);
+                Assert.Equal("777", (string)PickTicket(tab.Log.WaitFor("DataIn"))["PartNumber"]);
             }
-            RunShim(PickTicketInput);
-            ServerApp.WaitFor(() => app.Lines().Count(l => l.Contains("Shim Received: {<?xml")) >= 4, "the next shim message");
+            CloseTab(tab);
             // The listener is waiting for its next client again.
             ServerApp.WaitFor(() => app.Lines().Count(l => l == "Shim Client issue AcceptAsync") > app.Lines().Count(l => l.StartsWith("OnAcceptCompleted")), "the listener");
         }

@@ -103,6 +103,11 @@ namespace Server.Tests
         [Fact]
         public void Z_ExitStopsTheListenersAndClosesTheWindow()
         {
+            // The policy port closes with its accept pending, and the program goes on.
+            Program.Ps.Close();
+            ServerApp.WaitFor(() => !ServerApp.Listening(943), "the policy port to close");
+            System.Threading.Thread.Sleep(500);
+            Assert.True(app.HasLine("WebSocket - Server Started on Port 5655"));
             app.Post(() => ServerApp.Field<ToolStripMenuItem>(app.Window, "exitToolStripMenuItem").PerformClick());
             Assert.True(app.UiThread.Join(30000));
             Assert.False(ServerApp.Listening(5655));
