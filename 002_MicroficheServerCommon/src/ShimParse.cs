@@ -492,13 +492,14 @@ namespace MicroficheServerCommon
             var partNos = string.Join("|", inpData.LineItems.Select(p => p.PartNumber));
 
             var microFicheApi = "/api/PartsMicroficheFinder/GetMicrofichePartsInquiryMultiple";
+            // Each value is URL encoded, so '&', '#' or '+' in it cannot end it or add a parameter.
             var parameter = new[]
             {
-                "organizationId=" + orgId,
-                "dealershipId=" + dealerId,
-                "catalogCodeValue=" + manufacturer,
+                "organizationId=" + Uri.EscapeDataString(orgId ?? string.Empty),
+                "dealershipId=" + Uri.EscapeDataString(dealerId ?? string.Empty),
+                "catalogCodeValue=" + Uri.EscapeDataString(manufacturer),
                 $"ficheFinderSourceCode={type}",
-                "partNumber=" + partNos
+                "partNumber=" + Uri.EscapeDataString(partNos)
             };
 
             var url = baseUrl + microFicheApi + "?" + string.Join("&", parameter);

@@ -372,15 +372,15 @@ namespace MicroficheServerCore
                 catalogCodeValue = firstLineItem.Manufacturer;
             }
 
-            // The values are joined without URL encoding, so characters such as '&' or spaces pass
-            // through as they are. The fiche type is sent by its enum name, for example "Ari".
+            // The values are URL encoded, so characters such as '&' or spaces stay inside their
+            // value. The fiche type is sent by its enum name, for example "Ari".
             string[] args =
             {
-                "organizationId=" + organizationId,
-                "dealershipId=" + dealershipId,
-                "catalogCodeValue=" + catalogCodeValue,
+                "organizationId=" + Uri.EscapeDataString(organizationId ?? string.Empty),
+                "dealershipId=" + Uri.EscapeDataString(dealershipId ?? string.Empty),
+                "catalogCodeValue=" + Uri.EscapeDataString(catalogCodeValue ?? string.Empty),
                 string.Format("ficheFinderSourceCode={0}", type),
-                "partNumber=" + partnumber
+                "partNumber=" + Uri.EscapeDataString(partnumber)
             };
             url = url + urlPath + "?" + string.Join("&", args);
 

@@ -149,7 +149,8 @@ namespace TestHarness
             var data = System.IO.Path.Combine(dir, "parts.json");
             File.WriteAllText(data, @"[
  {""CatalogCodeValue"":""HON"",""PartNumber"":""11191-HA5-306"",""Description"":""Gasket"",""BinLocation"":""A1"",""QuantyOnHand"":""4"",""QuantityOnOrder"":""1"",""DealerCost"":""3.10"",""SuggestRetailPrice"":""5.99"",""CustomerPrice"":""5.50"",""UnitOfMeasure"":""EA"",""Comments"":""ok""},
- {""CatalogCodeValue"":""HON"",""PartNumber"":""90001-KA3-000"",""Description"":""Bolt"",""QuantyOnHand"":""12"",""DealerCost"":""0.50""}
+ {""CatalogCodeValue"":""HON"",""PartNumber"":""90001-KA3-000"",""Description"":""Bolt"",""QuantyOnHand"":""12"",""DealerCost"":""0.50""},
+ {""CatalogCodeValue"":""K&N"",""PartNumber"":""33-2129"",""Description"":""Air filter"",""QuantyOnHand"":""2""}
 ]");
             _process = MonoRun.Start(Repo.Path("stubs/CaldatraApi/bin/Debug/CaldatraApi.exe"), dir, Port.ToString(), data, Auth);
             var until = DateTime.Now.AddSeconds(20);

@@ -70,6 +70,13 @@ namespace Shims.Tests
         }
 
         [Fact]
+        public void CatalogWithAnAmpersandIsAskedForWhole()
+        {
+            Run(QuavoLix, "$V 4.0\nSE K&N\nsI 33-2129\ns*\nQUIT\n");
+            Assert.Equal("$V 4.0\nsI 33-2129\nsO 2\nsD Air filter\nQUIT\n", File.ReadAllText(Out));
+        }
+
+        [Fact]
         public void WrongFedAuthTellsTheSessionExpiredAndGivesTheNotFoundFile()
         {
             Repo.WriteDealership(_dir, _api.Port, "stale");
