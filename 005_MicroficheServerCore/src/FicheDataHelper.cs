@@ -46,7 +46,7 @@ namespace MicroficheServerCore
             // if not found
             if (lineItems == null || lineItems.Count == 0)
             {
-                return BuildNotfoundStockFile(ficheType, manufacturer, null, "4.0");
+                return BuildNotfoundStockFile(ficheType, manufacturer, new FicheData { LineItems = new List<FicheLineData>() }, "4.0");
             }
 
             // ARI and HLSM catalogs get CRLF line endings and all others get LF. Keep this rule in
@@ -308,7 +308,7 @@ namespace MicroficheServerCore
                         var stockInfo = new FicheStockFileData()
                         {
                             Mfg = stockFileQuery.Manufacturer,
-                            Sourcecode = "type",
+                            Sourcecode = type.ToString(),
                             Partnumber = stockFileQuery.PartNumber,
                             Data = inquiry,
                             IsFound = false
@@ -325,7 +325,7 @@ namespace MicroficheServerCore
                     var stockInfo = new FicheStockFileData()
                     {
                         Mfg = stockFileQuery.Manufacturer,
-                        Sourcecode = "type",
+                        Sourcecode = type.ToString(),
                         Partnumber = stockFileQuery.PartNumber,
                         Data = inquiry,
                         IsFound = true

@@ -50,6 +50,8 @@ namespace Core.Tests
             Assert.Equal("$V 4.0\r\nSE HON\r\nsI A1\r\nQUIT\r\n", FicheDataHelper.BuildNotfoundStockFile(FicheType.Ari, "a1", request));
             Assert.Equal("$V 2\nsI A1\nQUIT\n", FicheDataHelper.BuildNotfoundStockFile(FicheType.Snapon, "a1", request, "2"));
             Assert.Throws<ArgumentNullException>(() => FicheDataHelper.BuildNotfoundStockFile(FicheType.Ari, "a1", null));
+            // No parts: the not-found form, with the manufacturer in the part's place.
+            Assert.Equal("$V 4.0\r\nsI HON\r\nQUIT\r\n", FicheDataHelper.BuildPartsInquryReturnString(new List<MicroFichePartsInquiry>(), FicheType.Ari, "hon"));
         }
 
         [Fact]
@@ -80,6 +82,9 @@ namespace Core.Tests
                     Assert.Equal("$V 4.0\nsI ZZ-1\nQUIT\n", FicheDataHelper.ProcessMicroficheStockFileAsync(unknown, FicheType.Snapon));
                     Assert.Equal("$V 4.0\nQUIT\n", FicheDataHelper.ProcessMicroficheStockFileAsync(
                         FicheDataHelper.ProcessDocument("$V 2\nSE HON\nsI A\ns*\nsI B\ns*\n"), FicheType.Snapon));
+                    // An '&' in the catalog stays in its value.
+                    Assert.Equal("$V 4.0\nsI 33-2129\nsO 2\nsD Air filter\nQUIT\n", FicheDataHelper.ProcessMicroficheStockFileAsync(
+                        FicheDataHelper.ProcessDocument("$V 2\nSE K&N\nsI 33-2129\n"), FicheType.Snapon));
                 }
 
                 // The service is gone: the repeat is answered from the cache.
