@@ -377,11 +377,13 @@ namespace MicroficheServerCommon
                 Logs.Write($"\nError ProcessData: {exc.InnerException}");
                 MessageBox.Show(exc.Message, "Error in connecting to communication server", MessageBoxButtons.OK);
                 WriteError("ProcessData", exc.Message);
-                System.Diagnostics.Debugger.Launch();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
 
                 // We could not complete the request to momentum, so delete the input file to not have
                 // a duplicate event as DMS will literally just place the input file at the end of the
-                // queue again.
+                // queue again. The socket and streams are closed first: the input reader still holds
+                // the file.
+                CloseSocketAndFileStream();
                 File.Delete(Inputfile);
             }
             // This also runs after the catch. File.Delete does not throw when the file is already
@@ -603,7 +605,8 @@ namespace MicroficheServerCommon
 
                 var fichedata = ConvertResultFromDx1ToList(dx1Result);
 
-                if (fichedata.Any())
+                // A reply that is not a JSON list gives null, and is answered like no parts found.
+                if (fichedata != null && fichedata.Any())
                 {
                     stockFile = CreateStockFile(fichedata.ToList(), manufacturer, type);
                 }
@@ -786,7 +789,7 @@ namespace MicroficheServerCommon
             catch (Exception exc)
             {
                 WriteError("ProcessData", exc.Message);
-                System.Diagnostics.Debugger.Launch();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 return null;
             }
         }
@@ -838,7 +841,7 @@ namespace MicroficheServerCommon
             catch (Exception exc)
             {
                 WriteError("ProcessData", exc.Message);
-                System.Diagnostics.Debugger.Launch();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 return null;
             }
         }
@@ -974,7 +977,7 @@ namespace MicroficheServerCommon
             catch (Exception exc)
             {
                 WriteError("ProcessData", exc.Message);
-                System.Diagnostics.Debugger.Launch();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 return null;
             }
         }
@@ -1106,7 +1109,7 @@ namespace MicroficheServerCommon
             catch (Exception exc)
             {
                 WriteError("ProcessData", exc.Message);
-                System.Diagnostics.Debugger.Launch();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 return null;
             }
         }
@@ -1185,7 +1188,7 @@ namespace MicroficheServerCommon
             catch (Exception exc)
             {
                 WriteError("ProcessData", exc.Message);
-                System.Diagnostics.Debugger.Launch();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             }
         }
 
