@@ -206,7 +206,7 @@ namespace MicroficheServerCommon
         {
             if (lineItems == null || lineItems.Count == 0)
             {
-                return BuildNotfoundStockFile(ficheType, manufacturer, null);
+                return BuildNotfoundStockFile(ficheType, manufacturer, null, version);
             }
             var NL = "\n";
             // Ari and Hlsm replies use CRLF line ends; every other type uses LF.

@@ -46,7 +46,7 @@ namespace MicroficheServerCore
             // if not found
             if (lineItems == null || lineItems.Count == 0)
             {
-                return BuildNotfoundStockFile(ficheType, manufacturer, new FicheData { LineItems = new List<FicheLineData>() }, "4.0");
+                return BuildNotfoundStockFile(ficheType, manufacturer, new FicheData { LineItems = new List<FicheLineData>() }, version);
             }
 
             // ARI and HLSM catalogs get CRLF line endings and all others get LF. Keep this rule in
