@@ -1,4 +1,7 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using TestHarness;
 using Xunit;
@@ -77,6 +80,33 @@ namespace Shims.Tests
         }
 
         [Fact]
+        public void ServiceAnswerThatIsNoListGivesTheNotFoundFile()
+        {
+            // A service that answers with a web page.
+            var web = new TcpListener(IPAddress.Loopback, 0);
+            web.Start();
+            Task.Run(() =>
+            {
+                using (var client = web.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                {
+                    while (reader.ReadLine().Length > 0) { }
+                    var answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: 20\r\nConnection: close\r\n\r\n<html>Sign in</html>");
+                    client.GetStream().Write(answer, 0, answer.Length);
+                }
+            });
+            Repo.WriteDealership(_dir, ((IPEndPoint)web.LocalEndpoint).Port, ApiStub.Auth);
+            using (var listener = new OneShotListener(3500))
+            {
+                Run(HondaIn, StockInquiry);
+                Assert.Equal("$V 4.0\nsI 11191-HA5-306\nQUIT\n", File.ReadAllText(Out));
+                Assert.Equal("$V 4.0\nsI 11191-HA5-306\nQUIT\n", listener.Text());
+                Assert.False(File.Exists(In));
+            }
+            web.Stop();
+        }
+
+        [Fact]
         public void WrongFedAuthTellsTheSessionExpiredAndGivesTheNotFoundFile()
         {
             Repo.WriteDealership(_dir, _api.Port, "stale");
@@ -122,6 +152,18 @@ namespace Shims.Tests
                 Run(QuavoLix, "$V 4.0\nDH 1\ndP 12345\n$T\n$c Call the customer\n");
                 Assert.Equal("$V 4.0\n$C Call the customer\nQUIT\n", File.ReadAllText(Out));
                 Assert.Equal("", listener.Text());
+            }
+        }
+
+        [Fact]
+        public void RecordThatFailsToParseIsReportedAndTheFilesAreClosed()
+        {
+            using (var listener = new OneShotListener(3500))
+            {
+                Run(QuavoLix, "$V 4.0\nDH 7\nx\n", "Error in connecting to communication server");
+                Assert.Equal("$V 4.0\n", File.ReadAllText(Out));
+                Assert.Equal("", listener.Text());
+                Assert.False(File.Exists(In));
             }
         }
 
