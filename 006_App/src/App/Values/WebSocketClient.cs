@@ -603,11 +603,12 @@ internal sealed class WebSocketClient : WebSocketBase
     {
 
         if (outgoing == null) return;
-        while (sending) {
-          rY();
-        }
-
+        // The flag is tested and set under the lock, and the wait gives the lock up (also when the
+        // caller holds it) so that the frame being sent can finish.
         lock (this.f) {
+          while (sending) {
+            System.Threading.Monitor.Wait(this.f, 10);
+          }
           sending = true;
         }
 
