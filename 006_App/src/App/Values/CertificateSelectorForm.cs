@@ -1103,9 +1103,12 @@ namespace App.Values {
 				// ok, now set it
 				switch( (value !=null) ? value.GetStoreType() : -1) {
 					case StoreTypeUser:
+						// The entry's store is chosen first, which lists its certificates.
+						userStoreCombo.SelectedItem = ByteConverter.ToText(value.GetStore());
 						selectCertificate(userCertList, value);
 						break;
 					case StoreTypeMachine:
+						systemStoreCombo.SelectedItem = ByteConverter.ToText(value.GetStore());
 						selectCertificate(systemCertList, value);
 						break;
 					case StoreTypePfxFile:
@@ -1485,11 +1488,12 @@ namespace App.Values {
 		private void cmdUserAccount_Click(object sender, System.EventArgs e)
 		{
 			try {
-				UserChangeDialog userForm = new UserChangeDialog();
-				userForm.SetResourceManager(GetResourceManager());
-				if(userForm.ShowDialog(this) == DialogResult.OK) {
-					this.userManager.ChangeUser(userForm.GetDomainName(), userForm.GetAccountName());
-					refreshUserAccount();
+				using(UserChangeDialog userForm = new UserChangeDialog()) {
+					userForm.SetResourceManager(GetResourceManager());
+					if(userForm.ShowDialog(this) == DialogResult.OK) {
+						this.userManager.ChangeUser(userForm.GetDomainName(), userForm.GetAccountName());
+						refreshUserAccount();
+					}
 				}
 			} catch(Exception ex) {
 				// A failed account change returns to the process's own identity before the error
