@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -27,6 +29,8 @@ namespace App.Tests
             public TextBox PfxPassword => pfxPasswordBox;
             public TextBox PemKey => pemKeyText;
             public Button Ok => okButton;
+            public CertificateEntry Selected => GetSelectedCertificate();
+            public void Restore(CertificateEntry saved) => SetSelectedCertificate(saved);
             public void OpenPfx(string password)
             {
                 mainTabs.SelectedTab = pfxTab;
@@ -72,6 +76,37 @@ namespace App.Tests
                 Assert.True(DateTime.Parse(item.SubItems[2].Text) > DateTime.Now.AddYears(2));
                 Assert.True(form.Ok.Enabled);
             });
+        }
+
+        [Fact]
+        public void ASavedCertificateIsSelectedInItsOwnStore()
+        {
+            // A second certificate, in a user store after "MY" in the list.
+            var cer = Path.Combine(Repo.NewWorkDir(), "second.cer");
+            using (var openssl = Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout /dev/null -outform DER -out \"" + cer +
+                "\" -days 30 -subj /CN=second.fiche-server.example") { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                openssl.StandardError.ReadToEnd();
+                openssl.WaitForExit();
+            }
+            var second = new X509Certificate2(cer);
+            var store = new X509Store(StoreName.TrustedPeople, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(second);
+            try
+            {
+                var saved = new CertificateEntry(0, "", ByteConverter.ToBytes("TrustedPeople"), Convert.ToBase64String(second.RawData));
+                WithForm(form =>
+                {
+                    form.Restore(saved);
+                    Assert.Equal("second.fiche-server.example", form.Selected.GetSubject());
+                });
+            }
+            finally
+            {
+                store.Remove(second);
+                store.Close();
+            }
         }
 
         [Fact]

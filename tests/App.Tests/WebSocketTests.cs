@@ -122,6 +122,13 @@ namespace App.Tests
             }
         }
 
+        private static void AnswerUpgrade(RawWebSocket server, string request)
+        {
+            var key = System.Text.RegularExpressions.Regex.Match(request, "Sec-WebSocket-Key: (.*)\r\n").Groups[1].Value;
+            var accept = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+            server.Write(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+        }
+
         [Fact]
         public void ClientAnswersPingsAndTheServersClose()
         {
@@ -130,10 +137,8 @@ namespace App.Tests
             using (var server = ConnectToRawServer(client, "/feed", out var connecting, out var request))
             {
                 Assert.StartsWith("GET /feed HTTP/1.1", request);
-                var key = System.Text.RegularExpressions.Regex.Match(request, "Sec-WebSocket-Key: (.*)\r\n").Groups[1].Value;
-                var accept = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
                 // The first frames come right behind the answer.
-                server.Write(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+                AnswerUpgrade(server, request);
                 server.Write(RawWebSocket.Frame(1, Encoding.UTF8.GetBytes("Hel"), fin: false, mask: false));
                 server.Write(RawWebSocket.Frame(9, Encoding.UTF8.GetBytes("beat"), mask: false));
                 server.Write(RawWebSocket.Frame(0, Encoding.UTF8.GetBytes("lo"), mask: false));
@@ -172,6 +177,50 @@ namespace App.Tests
                 Assert.Equal("Status Websocket connection broken. 403", log.WaitFor("Status"));
                 Assert.Throws<ErrorInfo>(() => client.SendText("nobody hears this"));
                 Assert.True(server.ClosedByPeer());
+            }
+        }
+
+        private sealed class MemorySource : IMessageHandler
+        {
+            public MemorySource(byte[] data)
+            {
+                sm = new System.IO.MemoryStream(data);
+            }
+        }
+
+        [Fact]
+        public void AStreamSentWhileALongTextGoesOutFollowsIt()
+        {
+            var client = new WebSocketClient(new ClientLog(), null);
+            using (var server = ConnectToRawServer(client, "/", out var connecting, out var request))
+            {
+                AnswerUpgrade(server, request);
+                connecting.Join();
+                long received = 0;
+                new Thread(() =>
+                {
+                    var buffer = new byte[65536];
+                    try
+                    {
+                        for (int n; (n = server.Stream.Read(buffer, 0, buffer.Length)) > 0;) Interlocked.Add(ref received, n);
+                    }
+                    catch (System.IO.IOException)
+                    {
+                        // closed at the end of the test
+                    }
+                }) { IsBackground = true }.Start();
+                // The text goes out in 64 frames; the stream, holding the connection's lock, waits for
+                // them. The two meet at a different frame each round.
+                for (var round = 0; round < 10; round++)
+                {
+                    var before = Interlocked.Read(ref received);
+                    var text = new Thread(() => client.SendText(new string('t', 64 * 0x20000))) { IsBackground = true };
+                    text.Start();
+                    while (Interlocked.Read(ref received) < before + 0x20000) Thread.Sleep(1);
+                    var stream = new Thread(() => client.ReadFrom(new MemorySource(new byte[3 * 0x20000]), true)) { IsBackground = true };
+                    stream.Start();
+                    Assert.True(text.Join(30000) && stream.Join(30000));
+                }
             }
         }
     }
